@@ -2,7 +2,7 @@
 # Builds the program and the stand-ins of stubs/, then runs addpath.exe end to end
 # under Mono, each run inside `unshare -n`. Start it under xvfb-run -a (README).
 R=$(cd "$(dirname "$0")/.." && pwd)
-dotnet build "$R/src" -nologo -v q >/dev/null && gcc -shared -fPIC -o "$R/stubs/libTapu.so" "$R/stubs/Tapu.c" || exit 1
+dotnet build "$R/src" -nologo -v q && gcc -shared -fPIC -o "$R/stubs/libTapu.so" "$R/stubs/Tapu.c" || exit 1
 export PATH=$R/stubs:$PATH LD_LIBRARY_PATH=$R/stubs
 T=$(mktemp -d) pass=0 fail=0 n=0
 trap 'rm -rf "$T"' EXIT
