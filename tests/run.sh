@@ -9,11 +9,11 @@ trap 'rm -rf "$T"' EXIT
 ok() { if [ $? = 0 ]; then pass=$((pass+1)); else fail=$((fail+1)); echo "FAIL: $1"; fi; }
 # home VALUE: a new HOME whose Mono registry holds VALUE as the user's PATH ("-": no PATH value)
 home() {
-  export HOME=$T/home$((++n)); local d=$HOME/.mono/registry/CurrentUser/environment
-  mkdir -p "$d"; [ "$1" = - ] && echo '<values/>' > "$d/values.xml" ||
-    echo "<values><value name=\"PATH\" type=\"string\">$1</value></values>" > "$d/values.xml"
+  export HOME=$T/home$((++n)); reg=$HOME/.mono/registry/CurrentUser/environment/values.xml
+  mkdir -p "${reg%/*}"; [ "$1" = - ] && echo '<values/>' > "$reg" ||
+    echo "<values><value name=\"PATH\" type=\"string\">$1</value></values>" > "$reg"
 }
-path() { grep -o 'type="string">[^<]*' "$HOME/.mono/registry/CurrentUser/environment/values.xml" | cut -d'>' -f2; }
+path() { grep -o 'type="string">[^<]*' "$reg" | cut -d'>' -f2; }
 # run DIR [ARG] [box]: the program in DIR, with a tap device named $tap; box: press the message box's OK
 run() {
   mkdir -p "$1"; box=
