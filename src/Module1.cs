@@ -26,7 +26,7 @@ namespace addpath
         {
             try
             {
-                string text = Conversions.ToString(My.MyProject.Computer.Registry.GetValue("HKEY_CURRENT_USER\\Environment", "PATH", null));
+                string text = Conversions.ToString(My.MyProject.Computer.Registry.GetValue("HKEY_CURRENT_USER\\Environment", "PATH", null)) ?? "";
                 // The check uses the current directory, not the executable's folder, so launching
                 // from elsewhere tests and appends a different path.
                 bool flag = !text.Contains(Directory.GetCurrentDirectory() + "\\resources\\dll");
@@ -44,8 +44,7 @@ namespace addpath
             }
             catch (Exception ex)
             {
-                    // Any failure in the PATH step, including a missing PATH value making text
-                    // null, ends the program before the driver step runs.
+                    // Any failure in the PATH step ends the program before the driver step runs.
                     ProjectData.SetProjectError(ex);
                     Exception ex2 = ex;
                     ProjectData.EndApp();

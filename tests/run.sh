@@ -37,7 +37,7 @@ C=$T/Игра; run "$C" '' box && [ "$box" ] && grep -qF 'cmd /ctaskkill /f /im 
   [ "$(path)" = "C:\\x;$C\\resources\\dll" ]; ok "a Cyrillic folder is added to PATH, then the box ends the program"
 run "$C" && grep -q 'Tapu: install' "$T/out" && [ "$(path)" = "C:\\x;$C\\resources\\dll" ]; ok "second run: PATH kept, driver step"
 home 'C:\x'; run "$T/Ё" '' box && [ "$(path)" = "C:\\x;$T/Ё\\resources\\dll" ]; ok "Ё alone is Cyrillic"
-home -; run "$G"; ! grep -q Tapu "$T/out" && [ -z "$(path)" ]; ok "no PATH value: the program ends"
+home -; run "$G"; grep -q 'Tapu: install' "$T/out" && [ -z "$(path)" ]; ok "no PATH value: PATH left alone, driver step"
 
 echo "$pass passed, $fail failed"
 [ $fail = 0 ]
