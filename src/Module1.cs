@@ -46,7 +46,6 @@ namespace addpath
             {
                     // Any failure in the PATH step ends the program before the driver step runs.
                     ProjectData.SetProjectError(ex);
-                    Exception ex2 = ex;
                     ProjectData.EndApp();
                     ProjectData.ClearProjectError();
             }
@@ -94,7 +93,6 @@ namespace addpath
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
                 ProjectData.ClearProjectError();
                 return false;
             }
