@@ -44,10 +44,10 @@ namespace addpath
             }
             catch (Exception ex)
             {
-                    // Any failure in the PATH step ends the program before the driver step runs.
-                    ProjectData.SetProjectError(ex);
-                    ProjectData.EndApp();
-                    ProjectData.ClearProjectError();
+                // Any failure in the PATH step ends the program before the driver step runs.
+                ProjectData.SetProjectError(ex);
+                ProjectData.EndApp();
+                ProjectData.ClearProjectError();
             }
             // Only the exact argument "/uninstall" removes the driver; any other command line
             // takes the install path.
