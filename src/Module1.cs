@@ -26,16 +26,16 @@ namespace addpath
         {
             try
             {
-                string text = Conversions.ToString(My.MyProject.Computer.Registry.GetValue("HKEY_CURRENT_USER\\Environment", "PATH", null)) ?? "";
+                string userPath = Conversions.ToString(My.MyProject.Computer.Registry.GetValue("HKEY_CURRENT_USER\\Environment", "PATH", null)) ?? "";
                 // The check uses the current directory, not the executable's folder, so launching
                 // from elsewhere tests and appends a different path.
-                bool flag = !text.Contains(Directory.GetCurrentDirectory() + "\\resources\\dll");
-                string path = Directory.GetCurrentDirectory();
+                bool folderMissing = !userPath.Contains(Directory.GetCurrentDirectory() + "\\resources\\dll");
+                string currentDirectory = Directory.GetCurrentDirectory();
                 // The user PATH is extended only when the folder is not already listed and the
                 // current directory contains Cyrillic letters.
-                if (flag && Module1.Russtext(ref path))
+                if (folderMissing && Module1.Russtext(ref currentDirectory))
                 {
-                    My.MyProject.Computer.Registry.SetValue("HKEY_CURRENT_USER\\Environment", "PATH", text + ";" + Directory.GetCurrentDirectory() + "\\resources\\dll");
+                    My.MyProject.Computer.Registry.SetValue("HKEY_CURRENT_USER\\Environment", "PATH", userPath + ";" + Directory.GetCurrentDirectory() + "\\resources\\dll");
                     string commandLine = "taskkill /f /im VPNGame.exe";
                     Interaction.Shell("cmd /c" + commandLine, AppWinStyle.Hide, false, -1);
                     Interaction.MsgBox("Restart program to complete the installation.", MsgBoxStyle.OkOnly, "VPNgame");
@@ -58,7 +58,7 @@ namespace addpath
             }
             else
             {
-                int num = 0;
+                int tapAdapterCount = 0;
                 NetworkInterface[] allNetworkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
                 for (int i = 0; i < allNetworkInterfaces.Length; i = checked(i + 1))
                 {
@@ -66,12 +66,12 @@ namespace addpath
                     // compared case-sensitively.
                     if (Operators.CompareString(Strings.Left(allNetworkInterfaces[i].Description, 3), "TAP", false) == 0)
                     {
-                        num = checked(num + 1);
+                        tapAdapterCount = checked(tapAdapterCount + 1);
                     }
                 }
                 // The driver is installed only when no such adapter exists, so repeated runs do
                 // not add more.
-                if (num < 1)
+                if (tapAdapterCount < 1)
                 {
                     InitializeModuleA("{FCB4E0F5-CFBF-4CF7-880F-03459D4A5D4F}", Directory.GetCurrentDirectory() + "\\resources\\dll");
                     InstallTapDriver();
