@@ -60,13 +60,13 @@ namespace addpath
             {
                 int tapAdapterCount = 0;
                 NetworkInterface[] allNetworkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
-                for (int i = 0; i < allNetworkInterfaces.Length; i = checked(i + 1))
+                for (int i = 0; i < allNetworkInterfaces.Length; i++)
                 {
                     // An adapter counts as present when its description starts with "TAP",
                     // compared case-sensitively.
                     if (Operators.CompareString(Strings.Left(allNetworkInterfaces[i].Description, 3), "TAP", false) == 0)
                     {
-                        tapAdapterCount = checked(tapAdapterCount + 1);
+                        tapAdapterCount++;
                     }
                 }
                 // The driver is installed only when no such adapter exists, so repeated runs do
